@@ -60,11 +60,12 @@ public class EntryPoint : BasePlugin
     }
 
     /// <summary>
-    /// The injected type has to be registered with Il2Cpp before AddComponent can create it.
+    /// The injected types have to be registered with Il2Cpp before AddComponent can create them.
     /// </summary>
     public void OnImplReady()
     {
         ClassInjector.RegisterTypeInIl2Cpp<TupacManager>();
+        ClassInjector.RegisterTypeInIl2Cpp<Tupac>();
         s_tupacManager = new GameObject("Tupac").AddComponent<TupacManager>();        
     }
 }

@@ -55,8 +55,14 @@ public class Patch
     /// </summary>
     [HarmonyPostfix]
     [HarmonyPatch(typeof(SNet_GlobalManager), "OnSessionPlayerAction")]
-    [HarmonyPatch(typeof(CM_PageLoadout), "UpdatePlayerList")]
     public static void PlayerStatusChange()
+    {
+        a_OnLobbyPlayerStatusChange?.Invoke();
+    }
+
+    [HarmonyPostfix]
+    [HarmonyPatch(typeof(CM_PageLoadout), "UpdatePlayerList")]
+    public static void UpdatePlayerList()
     {
         a_OnLobbyPlayerStatusChange?.Invoke();
     }

@@ -30,6 +30,7 @@ internal static class TupacLogger
 
     public static void Verbose(object data)
     {
+        _logger.LogDebug(Format(data));
     }
 
     public static void Debug(object data)
