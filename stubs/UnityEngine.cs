@@ -73,8 +73,6 @@ public class Transform
 {
     internal readonly List<Transform> m_Children = new();
 
-    private Transform m_Parent;
-
     public GameObject gameObject { get; }
 
     public Vector3 localScale { get; set; } = Vector3.one;
@@ -84,12 +82,7 @@ public class Transform
         this.gameObject = gameObject;
     }
 
-    public void SetParent(Transform parent)
-    {
-        m_Parent?.m_Children.Remove(this);
-        m_Parent = parent;
-        parent?.m_Children.Add(this);
-    }
+    public void SetParent(Transform parent) => parent.m_Children.Add(this);
 }
 
 public record struct Vector3(float x, float y, float z)
