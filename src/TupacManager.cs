@@ -65,7 +65,7 @@ public class TupacManager : MonoBehaviour
             SkinColor = skinColor
         };
 
-        m_LocalCustomizationData.GlassColor.AlphaMultiplied(1.15f);
+        m_LocalCustomizationData.GlassColor = m_LocalCustomizationData.GlassColor.AlphaMultiplied(1.15f);
 
         Patch.a_OnFindGFXParts += ApplyCustomizationData;
         Patch.a_OnLobbyPlayerStatusChange += RequestData;
@@ -95,6 +95,7 @@ public class TupacManager : MonoBehaviour
 
         m_lobbyCustomizationData.Clear();
         m_lobbyCustomizationData.Add(localIdx, m_LocalCustomizationData);
+        m_CachedUsers.Clear();
 
         NetworkAPI.InvokeEvent("RequestCustomData", 0, SNet_ChannelType.GameOrderCritical);
     }
@@ -117,8 +118,8 @@ public class TupacManager : MonoBehaviour
 
     public static void OnRecieveData(ulong x, pCustomizationData data)
     {
-        // Only the first payload from each sender id is accepted. Later payloads from the same id
-        // are ignored.
+        // Only the first payload from each sender id since the last request is accepted. Later
+        // payloads from the same id are ignored.
         if (Current.m_CachedUsers.Contains(x)) return;
 
         Current.m_CachedUsers.Add(x);

@@ -86,7 +86,7 @@ public class JobTests
         var looks = (pCustomizationData)NetworkAPI.Sent.Last().Payload;
 
         Assert.Equal(5f, looks.MaskLightIntensity);
-        Assert.Equal(new Color(64 / 255f, 128 / 255f, 256 / 255f, 2f), looks.GlassColor);
+        Assert.Equal(new Color(64 / 255f, 128 / 255f, 256 / 255f, 2.3f), looks.GlassColor);
         Assert.Equal(255f, looks.GlassAlpha);
         Assert.Equal(1.15f, looks.PlayerScale);
     }
@@ -100,7 +100,7 @@ public class JobTests
         var light = model.m_helmetLights.Single().key;
         Assert.Equal((new Color(1f, 128 / 255f, 0f, 1f), 5f), (light.color, light.intensity));
         var materials = model.m_gfxHead[0].GetComponent<Renderer>().materials;
-        Assert.Equal(new Color(64 / 255f, 128 / 255f, 256 / 255f, 2f), materials[0].color);
+        Assert.Equal(new Color(64 / 255f, 128 / 255f, 256 / 255f, 2.3f), materials[0].color);
         Assert.Equal(255f, materials[0].GetFloat("_FresnelAlpha"));
         Assert.Equal(default, materials[1].color);
         Assert.Equal(new Color(198 / 255f, 134 / 255f, 66 / 255f, 1f), materials[2].color);
@@ -153,6 +153,8 @@ public class JobTests
         NetworkAPI.Receive("SendCustomData", 103, s_PeerLooks);
         loadout.UpdatePlayerList();
         Assert.Equal(Vector3.one, InGameModel(joined).transform.localScale);
+        NetworkAPI.Receive("SendCustomData", 103, s_PeerLooks);
+        Assert.Equal(Vector3.one * 0.9f, InGameModel(joined).transform.localScale);
 
         Assert.Equal(new[] { "RequestCustomData", "RequestCustomData" }, NetworkAPI.Sent.Select(e => e.Name));
         Assert.Equal(Vector3.one * 1.15f, InGameModel(SNet.LocalPlayer).transform.localScale);
