@@ -110,21 +110,21 @@ public class TupacManager : MonoBehaviour
     /// <summary>
     /// The slot is recomputed at send time because the index may have shifted since Awake.
     /// </summary>
-    public static void OnRequestData(ulong x, int y)
+    public static void OnRequestData(ulong senderId, int payload)
     {
         Current.m_LocalCustomizationData.playerIndex = SNet.LobbyPlayers.IndexOf(SNet.LocalPlayer);
         NetworkAPI.InvokeEvent("SendCustomData", Current.m_LocalCustomizationData, SNet_ChannelType.GameOrderCritical);
     }
 
-    public static void OnRecieveData(ulong x, pCustomizationData data)
+    public static void OnRecieveData(ulong senderId, pCustomizationData data)
     {
         // Only the first payload from each sender id since the last request is accepted. Later
         // payloads from the same id are ignored.
-        if (Current.m_CachedUsers.Contains(x)) return;
+        if (Current.m_CachedUsers.Contains(senderId)) return;
 
-        Current.m_CachedUsers.Add(x);
+        Current.m_CachedUsers.Add(senderId);
 
-        TupacLogger.Info($"Recieved custom data from player {x}. Registering");
+        TupacLogger.Info($"Recieved custom data from player {senderId}. Registering");
 
         // The payload overwrites whatever is stored at that slot, including an entry that came
         // from another sender.
