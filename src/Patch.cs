@@ -44,7 +44,7 @@ public class Patch
             }
         }
         // The lobby slot index is the key the manager uses in its data table.
-        if (!(owner == null) && SNet.LobbyPlayers.Contains(owner))
+        if (owner != null && SNet.LobbyPlayers.Contains(owner))
         {
             a_OnFindGFXParts?.Invoke(__instance, SNet.LobbyPlayers.IndexOf(owner));
         }

@@ -58,7 +58,7 @@ public class TupacManager : MonoBehaviour
             MaskLightsEnabled = EntryPoint.s_Config.MaskLightsEnabled,
             MaskLightColor = maskLightColor,
             MaskLightIntensity = Math.Clamp(EntryPoint.s_Config.MaskLightIntensity, 0.0f, 5.0f),
-            GlassColor = glassColor * (EntryPoint.s_Config.GlassIntensity),
+            GlassColor = glassColor * EntryPoint.s_Config.GlassIntensity,
             GlassAlpha = Math.Clamp(EntryPoint.s_Config.GlassAlpha, 0, 255),
             OpaqueGlass = EntryPoint.s_Config.GlassOpaque,
             PlayerScale = Math.Clamp(EntryPoint.s_Config.PlayerSize, 0.85f, 1.15f),
@@ -160,7 +160,7 @@ public class TupacManager : MonoBehaviour
             }
             else
             {
-                light.color = UnityEngine.Color.black;
+                light.color = Color.black;
                 light.intensity = 0.0f;
             }
         }
